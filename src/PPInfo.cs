@@ -1,0 +1,49 @@
+using System.IO;
+using System.Reflection;
+
+namespace SerialDevMan
+{
+  /// <summary>
+  /// Information read from a PIN PAD
+  /// </summary>
+  public class PPInfo
+  {
+    public string Port;
+    public string Manufacturer;
+    public string Model;
+    public string Firmware;
+    public string SpecVersion;
+    public string AppVersion;
+    public string SerialNumber;
+    public string LibCyvinix;
+    public string A_USB;
+    public string I_USB;
+    public string LibComm;
+
+    /// <summary>
+    /// Message of a failed read
+    /// </summary>
+    string ErrorMessage;
+
+    /// <summary>
+    /// Records the message of a failed read
+    /// </summary>
+    /// <param name="Message">Error message</param>
+    public void Error( string Message )
+    {
+      ErrorMessage = Message;
+    }
+
+    /// <summary>
+    /// Writes the fields and the error to ppinfo.txt in the current working directory
+    /// </summary>
+    public void Save()
+    {
+      using( StreamWriter outputFile = new StreamWriter( "ppinfo.txt", false ) ) {
+        foreach( FieldInfo field in GetType().GetFields() )
+          outputFile.WriteLine( field.Name + "=" + field.GetValue( this ) );
+        outputFile.WriteLine( "Error=" + ErrorMessage );
+      }
+    }
+  }
+}
