@@ -64,6 +64,7 @@ namespace SerialDevMan.Tests
     {
       UseDevices( @"USB\VID_1234&PID_5678\0001|USB PIN Pad|COM5|0" );
       Properties.Settings.Default.FirstTimeRun = true;
+      Properties.Settings.Default.Save();
       Rectangle position = new Rectangle( 120, 40, 640, 420 );
 
       using( MainForm form = new MainForm() ) {

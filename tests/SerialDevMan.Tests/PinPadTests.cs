@@ -20,6 +20,7 @@ namespace SerialDevMan.Tests
       ProcessStartInfo start = new ProcessStartInfo( "pinpad", port + " " + manufacturer +
         " \"PPC930;ABC\" 1.08.04 2.12 001.32.200701 8472019311 10 CYVLIB_1.4.7 COMMLIB_2.03" );
       start.UseShellExecute = false;
+      File.Delete( port );
       using( Process pad = Process.Start( start ) ) {
         try {
           while( !File.Exists( port ) && !pad.HasExited )
