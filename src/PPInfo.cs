@@ -8,17 +8,17 @@ namespace SerialDevMan
   /// </summary>
   public class PPInfo
   {
-    public string Port;
-    public string Manufacturer;
-    public string Model;
-    public string Firmware;
-    public string SpecVersion;
-    public string AppVersion;
-    public string SerialNumber;
-    public string LibCyvinix;
-    public string A_USB;
+    public string Port;           // COM port
+    public string Manufacturer;   // Manufacturer
+    public string Model;          // Model
+    public string Firmware;       // Firmware version
+    public string SpecVersion;    // Specification version
+    public string AppVersion;     // Application version
+    public string SerialNumber;   // Serial number
+    public string LibCyvinix;     // Cyvinix library version
+    public string A_USB;          // USB flags ("TRUE" or "FALSE")
     public string I_USB;
-    public string LibComm;
+    public string LibComm;        // Communication library version
 
     /// <summary>
     /// Message of a failed read
