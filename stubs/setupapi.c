@@ -69,11 +69,11 @@ static device *device_of( int inst ) {
 /* The devices whose instance ID begins with the enumerator, before the first backslash. */
 void *SetupDiGetClassDevs( void *class_guid, const char *enumerator, void *parent, int flags ) {
   device_set *set;
-  size_t len = enumerator ? strlen( enumerator ) : 0;
+  size_t len = strlen( enumerator );
   int i;
   if( !load_devices() || !( set = calloc( 1, sizeof *set ) ) ) return INVALID_HANDLE_VALUE;
   for( i = 0; i < device_count; i++ )
-    if( !enumerator || ( strncasecmp( devices[i].id, enumerator, len ) == 0 && devices[i].id[len] == '\\' ) )
+    if( strncasecmp( devices[i].id, enumerator, len ) == 0 && devices[i].id[len] == '\\' )
       set->inst[set->count++] = i + 1;
   return set;
 }
