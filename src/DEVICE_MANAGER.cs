@@ -298,7 +298,7 @@ namespace SerialDevMan {
     private static String GetDeviceID( int DevInst) {
       int ret;
       String sret;
-      IntPtr buf = Marshal.AllocHGlobal( 255 );
+      IntPtr buf = Marshal.AllocHGlobal( 256 * Marshal.SystemDefaultCharSize );
 
       try {
         ret = CM_Get_Device_ID( DevInst, buf, 256, 0 );

@@ -281,7 +281,8 @@ namespace SerialDevMan
           throw new PPCTestException( CmdName + ": Cmd NAK\n" );
         }
 
-        if( errorinprotocol || answer == null) {
+        // A reply too short for its frame, such as one cut by the ten-second wait, is an error too.
+        if( errorinprotocol || answer == null || answer.Length < ( answer[0] == Misc.STX ? 6 : 4 ) ) {
           throw new PPCTestException( CmdName + ": Communication error" );
         }
 
@@ -419,7 +420,7 @@ namespace SerialDevMan
             Read( resp, 0, 1 );
 
             // 0x04 control
-            if( resp[0] != 0x04 && i == 1 )
+            if( resp[0] != 0x04 )
               throw new PPCTestException( "Quick test failed: (" + resp[0] + ")");
 
             break;

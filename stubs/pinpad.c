@@ -6,6 +6,8 @@
  * it, and answers ENQ, CAN, the SYN-framed GIN request and the STX-framed MT03, PP14 and PP001
  * requests with what its command line gives; anything else gets NAK. USB_FLAGS is two '0' or '1'
  * characters. On SIGINT, SIGTERM or SIGHUP it removes the link and stops.
+ * PINPAD_CAN gives another byte to answer CAN with; PINPAD_CUT names an STX request whose reply
+ * stops after ACK, STX and the length.
  */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -75,7 +77,7 @@ static void send_syn_frame( const char *text ) {
 }
 
 /* ACK, then STX, the frame length (two bytes), the text, ETX and the XOR of the frame's bytes */
-static void send_stx_frame( const char *text ) {
+static void send_stx_frame( const char *text, int cut ) {
   unsigned char frame[256], check = 0;
   size_t len = strlen( text ), i;
   frame[0] = ACK;
@@ -87,12 +89,12 @@ static void send_stx_frame( const char *text ) {
   for( i = 1; i <= 4 + len; i++ )
     check ^= frame[i];
   frame[5 + len] = check;
-  send_bytes( frame, len + 6 );
+  send_bytes( frame, cut ? 4 : len + 6 );
 }
 
 int main( int argc, char **argv ) {
   char text[256], reply[256];
-  const char *slave_name;
+  const char *slave_name, *can = getenv( "PINPAD_CAN" ), *cut = getenv( "PINPAD_CUT" );
   struct termios tio;
   struct stat st;
   int slave, c, width;
@@ -129,7 +131,8 @@ int main( int argc, char **argv ) {
     if( c == ENQ ) {
       send_bytes( (const unsigned char *)"\x06", 1 );
     } else if( c == CAN ) {
-      send_bytes( (const unsigned char *)"\x04", 1 );
+      reply[0] = can ? (char)atoi( can ) : EOT;
+      send_bytes( (const unsigned char *)reply, 1 );
     } else if( c == SYN && read_text( text, sizeof text, ETB ) >= 0 && next_byte() >= 0 && next_byte() >= 0 &&
                strncmp( text, "GIN", 3 ) == 0 ) {
       snprintf( reply, sizeof reply, "GIN000100%-20.20s%-20.20s%-20.20s%-4.4s%-16.16s%-20.20s", argv[MANUFACTURER],
@@ -145,7 +148,7 @@ int main( int argc, char **argv ) {
         snprintf( reply, sizeof reply, "PP14%-2.2s", argv[USB_FLAGS] );
       else
         snprintf( reply, sizeof reply, "PP00%-12.12s", argv[COMM_LIB_VERSION] );
-      send_stx_frame( reply );
+      send_stx_frame( reply, cut && !strcmp( text, cut ) );
     } else {
       send_bytes( (const unsigned char *)"\x15", 1 );
     }

@@ -13,13 +13,15 @@ namespace SerialDevMan.Tests
     static readonly byte[] MT03_cmd = { 0x02, 0x00, 0x09, 0x4D, 0x54, 0x30, 0x33, 0x03, 0x12 };
 
     /// <summary>
-    /// Runs the body with a stand-in pad of this maker on the port
+    /// Runs the body with a stand-in pad of this maker on the port, with a fault set in its
+    /// environment if one is given
     /// </summary>
-    static void WithPad( string port, string manufacturer, System.Action body )
+    static void WithPad( string port, string manufacturer, System.Action body, string fault = null, string value = null )
     {
       ProcessStartInfo start = new ProcessStartInfo( "pinpad", port + " " + manufacturer +
         " \"PPC930;ABC\" 1.08.04 2.12 001.32.200701 8472019311 10 CYVLIB_1.4.7 COMMLIB_2.03" );
       start.UseShellExecute = false;
+      if( fault != null ) start.EnvironmentVariables[fault] = value;
       File.Delete( port );
       using( Process pad = Process.Start( start ) ) {
         try {
@@ -53,6 +55,16 @@ namespace SerialDevMan.Tests
     }
 
     [Fact]
+    public void TestOfACyvinixPadWhoseUsbReplyIsCutKeepsTheOtherFields()
+    {
+      WithPad( "COM65", "Cyvinix", () => {
+        PPInfo info = new PPC( "COM65" ).Info;
+        Assert.Null( info.A_USB );
+        Assert.Equal( "COMMLIB_2.03", info.LibComm );
+      }, "PINPAD_CUT", "PP14" );
+    }
+
+    [Fact]
     public void TestOfAnotherMakersPadFillsTheCommonFieldsOnly()
     {
       WithPad( "COM62", "Acme", () => {
@@ -65,8 +77,11 @@ namespace SerialDevMan.Tests
     }
 
     [Fact]
-    public void TestFailsAsGenOnAPortWithNothingBehindItOrNotNamedCom()
+    public void TestFailsAsGenOnAPortWithNothingOrAWrongCancelAnswerBehindItOrNotNamedCom()
     {
+      WithPad( "COM63", "Cyvinix", () => {
+        Assert.Equal( (int)PPC.ErrType.Gen, Assert.Throws<PPCTestException>( () => new PPC( "COM63" ) ).Code );
+      }, "PINPAD_CAN", "21" );
       File.Delete( "COM63" );
       Assert.Equal( (int)PPC.ErrType.Gen, Assert.Throws<PPCTestException>( () => new PPC( "COM63" ) ).Code );
       Assert.Equal( (int)PPC.ErrType.Gen, Assert.Throws<PPCTestException>( () => new PPC( "/dev/ttyS0" ) ).Code );
