@@ -132,7 +132,6 @@ namespace SerialDevMan
 
       try {
         TestMode.LogInfo( "PPC Test: " + Port );
-        new PPInfo();
 
         // Opens the serial port
         PPC_Open( Port );
