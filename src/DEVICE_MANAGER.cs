@@ -125,7 +125,7 @@ namespace SerialDevMan {
     public static extern bool SetupDiDestroyDeviceInfoList( IntPtr DeviceInfoSet);
 
     [DllImport( "setupapi.dll" )]
-    static extern bool SetupDiEnumDeviceInfo( IntPtr DeviceInfoSet, int MemberIndex, ref SP_DEVINFO_DATA DeviceInterfaceData );
+    static extern bool SetupDiEnumDeviceInfo( IntPtr DeviceInfoSet, int MemberIndex, ref SP_DEVINFO_DATA DeviceInfoData );
 
     // Get Device Property
     [DllImport( "setupapi.dll", SetLastError = true, CharSet = CharSet.Auto )]
@@ -192,20 +192,20 @@ namespace SerialDevMan {
     }
 
     // Builds a list of devices
-    public static List<Device> BuildDeviceList( string[] ClassString ) {
+    public static List<Device> BuildDeviceList( string[] Enumerators ) {
 
       // -1 is INVALID_HANDLE_VALUE, which SetupDiGetClassDevs returns on failure.
       IntPtr pDevInfoSet = new System.IntPtr( -1 );
 
       List<Device> sppRawDevice = new List<Device>();
 
-      // Search for specified device classes
-      foreach (string sClass in ClassString) {
+      // Search the specified enumerators
+      foreach (string sEnumerator in Enumerators) {
 
         // A null class GUID with DIGCF_ALLCLASSES covers every class; DIGCF_PRESENT keeps only
         // connected devices. Each enumerator gets its own set, which is destroyed in the finally
         // block.
-        pDevInfoSet = SetupDiGetClassDevs( IntPtr.Zero, sClass, IntPtr.Zero, ( DIGCF_PRESENT | DIGCF_ALLCLASSES ) );
+        pDevInfoSet = SetupDiGetClassDevs( IntPtr.Zero, sEnumerator, IntPtr.Zero, ( DIGCF_PRESENT | DIGCF_ALLCLASSES ) );
 
         if( pDevInfoSet != new IntPtr( -1 ) ) {
           try {
@@ -264,9 +264,9 @@ namespace SerialDevMan {
       String sPortName = ""; // the function we're checking returns a port name
 
       // DIREG_DEV opens the device's hardware key, where PortName is stored.
-      IntPtr HKEY_DEVICE_INTERFACE = SetupDiOpenDevRegKey( pDevInfoSet, ref deviceInfoData, DICS_FLAG_GLOBAL, 0, DIREG_DEV, KEY_QUERY_VALUE );
+      IntPtr hDeviceKey = SetupDiOpenDevRegKey( pDevInfoSet, ref deviceInfoData, DICS_FLAG_GLOBAL, 0, DIREG_DEV, KEY_QUERY_VALUE );
 
-      if( HKEY_DEVICE_INTERFACE == IntPtr.Zero ) {
+      if( hDeviceKey == IntPtr.Zero ) {
         throw new Exception( "Failed to open a registry key for device-specific configuration information" );
       }
 
@@ -277,13 +277,13 @@ namespace SerialDevMan {
         // The size is counted in bytes, so 256 allows 128 UTF-16 characters.
         uint uSize = (uint)sbPortName.Capacity;
 
-        if( RegQueryValueEx( HKEY_DEVICE_INTERFACE, "PortName", 0, out iRegDataType, sbPortName, ref uSize ) != 0 ) {
+        if( RegQueryValueEx( hDeviceKey, "PortName", 0, out iRegDataType, sbPortName, ref uSize ) != 0 ) {
           throw new DevManException(ERR_PORTNAME, "Can not read registry value PortName for device " + deviceInfoData.ClassGuid);
         }
 
       } finally {
         // The key is closed even when the query fails.
-        RegCloseKey( HKEY_DEVICE_INTERFACE );
+        RegCloseKey( hDeviceKey );
       }
       sPortName = sbPortName.ToString();
 
